@@ -140,6 +140,7 @@ public class Eplay : MonoBehaviour
         Everyplay.SetMetadata("score", m_GameState.m_Points);
 
         Everyplay.StopRecording();
+        ShowThumbnailToTheUserInTheUI();
 
         // Hides the replay button on devices without recording support; a Replay object must exist
         // in the scene.
