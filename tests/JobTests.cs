@@ -144,7 +144,9 @@ namespace Tests
             Assert.DoesNotContain(lost, State.m_Pieces);
             Assert.False(State.IsInsideVisibleBoard(new IntVector2(0, 0)));
             Assert.Equal(79, Live<GridCell>().Count(c => c.transform.position != GridCell.k_PoolPosition));
-            WaitUntil(() => State.m_MinY == 1, 25);
+            WaitUntil(() => State.m_SplitX == 7, 20);
+            WaitUntil(() => State.m_SplitX != 7, 5);
+            Assert.Equal(1, State.m_MinY);
             Assert.Contains(State.GetPieces(Player.AI), p => p.m_Position.Y == 10);
             Assert.Contains(Views(), p => p.m_Piece.m_Position.Y == 11);
             Assert.Equal(18f, Camera.main.GetComponent<PositionTween>().TargetPosition.y);
@@ -305,12 +307,15 @@ namespace Tests
         {
             ClearOpponents();
             Place(PieceType.Rook, 4, 2, Player.AI);
+            Printed();
+            Run("click 4 2");
+            Assert.Equal(new[] { "Sound: Eat at volume 1", "Sound: Move King at volume 0.1" }, Printed().Split('\n').Where(l => l.StartsWith("Sound")).Select(l => l.Trim()));
             GivePowerup(Powerup.Meditation);
-            Run("click 4 2", "wait 0.5", "powerup 0");
+            Run("wait 0.5", "powerup 0");
             GameOver();
             string printed = Printed();
-            foreach (string sound in new[] { "Move King at volume 0.1", "Eat at volume 1", "Levelup at volume 1", "Gameover at volume 0.2" })
-                Assert.Contains("Sound: " + sound, printed);
+            Assert.Contains("Sound: Levelup at volume 1", printed);
+            Assert.Contains("Sound: Gameover at volume 0.2", printed);
             Run("press Audio", "press Restart", "wait 0.1", "click 4 2", "wait 1");
             Assert.DoesNotContain("Sound:", Printed());
             Assert.Equal("AudioOff", GameObject.Find("Audio").GetComponent<Image>().sprite.name);

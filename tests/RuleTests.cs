@@ -185,9 +185,8 @@ namespace Tests
             [Listen("E")]
             public void First(object[] parameters)
             {
-                m_Heard.Add("first " + (parameters == null ? "null" : parameters.Length.ToString()));
-                EventManager.Initialize();
-                EventManager.Trigger("Other");
+                m_Heard.Add(parameters == null ? "null" : parameters.Length.ToString());
+                if (m_Heard.Count == 1) EventManager.Initialize(this);
             }
 
             [Listen("E")]
@@ -204,12 +203,12 @@ namespace Tests
             EventManager.Initialize();
             EventManager.Initialize(listener);
             EventManager.Trigger("E", null);
-            Assert.Equal(new[] { "first null", "second" }, listener.m_Heard);
+            Assert.Equal(new[] { "null", "second" }, listener.m_Heard);
             EventManager.Trigger("E");
-            Assert.Equal(new[] { "first null", "second" }, listener.m_Heard);
-            EventManager.Initialize(listener);
+            Assert.Equal(new[] { "null", "second", "0", "second", "0", "second" }, listener.m_Heard);
+            EventManager.Initialize();
             EventManager.Trigger("E", 1, 2);
-            Assert.Equal("first 2", listener.m_Heard[2]);
+            Assert.Equal(6, listener.m_Heard.Count);
         }
 
         [Fact]
