@@ -131,12 +131,12 @@ namespace UnityEngine
             Run(component, live ? "OnEnable" : "OnDisable");
         }
 
-        internal static void ActivityChanged(GameObject go, bool active)
+        internal static void ActivityChanged(GameObject go)
         {
             foreach (Component component in go.m_Components.ToArray()) Wake(component);
             foreach (Transform child in go.transform.m_Children.ToArray())
             {
-                if (child.gameObject.m_Active) ActivityChanged(child.gameObject, active);
+                if (child.gameObject.m_Active) ActivityChanged(child.gameObject);
             }
         }
 

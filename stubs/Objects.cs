@@ -119,7 +119,7 @@ namespace UnityEngine
         {
             bool was = activeInHierarchy;
             m_Active = value;
-            if (was != activeInHierarchy) Engine.ActivityChanged(this, !was);
+            if (was != activeInHierarchy) Engine.ActivityChanged(this);
         }
 
         /// <summary>
