@@ -11,11 +11,13 @@ public class Ads : MonoBehaviour {
 
     [Events.Listen("OnGameOver")]
     public void OnGameOver(object[] parameters) {
-        // The SDK is initialised only once game over is reached; OnAdvertisement shows an ad only
-        // if one is already loaded by then.
+        // The SDK is initialised once, at the first game over; OnAdvertisement shows an ad only if
+        // one is already loaded by then.
+        if (m_Initialized) return;
         if (Advertisement.isSupported && this.supportedDevice) {
             Advertisement.allowPrecache = true;
             Advertisement.Initialize("YOUR_UNITY_ADS_GAME_ID", false);
+            m_Initialized = true;
         } else {
             Debug.Log("Platform not supported");
         }

@@ -142,11 +142,12 @@ public class Eplay : MonoBehaviour
         Everyplay.StopRecording();
         ShowThumbnailToTheUserInTheUI();
 
-        // Hides the replay button on devices without recording support; a Replay object must exist
-        // in the scene.
+        // Hides the replay button on devices without recording support; Find does not see it once
+        // a cleanup before has hidden it.
         if (!Everyplay.IsSupported())
         {
-            GameObject.Find("Replay").SetActive(false);
+            GameObject replay = GameObject.Find("Replay");
+            if (replay != null) replay.SetActive(false);
         }
     }
     

@@ -15,8 +15,11 @@ public static class MD5Wrapper {
         UTF8Encoding ue = new UTF8Encoding();
         byte[] bytes = ue.GetBytes(strToEncrypt);
         // hash bytes
-        MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
-        byte[] hashBytes = md5.ComputeHash(bytes);
+        byte[] hashBytes;
+        using (MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider())
+        {
+            hashBytes = md5.ComputeHash(bytes);
+        }
         // Convert the hash bytes to a string (base 16)
         string hashString = string.Empty;
         for (int i = 0; i < hashBytes.Length; i++)

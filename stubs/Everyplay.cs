@@ -39,7 +39,12 @@ public static class Everyplay
         if (s_ReadyForRecording != null) s_ReadyForRecording(true);
     }
 
-    public static bool IsSupported() { return true; }
+    /// <summary>
+    /// Whether the device records; a test sets it false for a device without recording.
+    /// </summary>
+    public static bool s_Supported = true;
+
+    public static bool IsSupported() { return s_Supported; }
 
     public static void StartRecording()
     {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Chessrunner;
 using Example;
 using UnityEngine;
@@ -93,6 +94,11 @@ namespace Tests
             Assert.Equal(HoverCell.HoverState.ActiveTarget, Hover(3, 2).State);
             Assert.Equal(HoverCell.HoverState.HoveredTarget, Hover(5, 2).State);
             Assert.False(Hover(4, 5).m_SpriteRenderer.enabled);
+            Events.EventManager.Trigger("OnRemoveCell", new IntVector2(3, 2));
+            Run("wait 1.1");
+            Events.EventManager.Trigger("OnCreateCell", new IntVector2(3, 2));
+            Host.Mouse(4, 2, 2);
+            Assert.Equal(Color.gray, Hover(3, 2).m_ColorTween.m_TargetColor);
         }
 
         [Fact]
@@ -123,6 +129,16 @@ namespace Tests
             ClearOpponents();
             Run("click 4 3", "wait 0.5");
             Assert.Equal(Player.Human, State.m_ActivePlayer);
+            Place(PieceType.Pawn, 0, 8, Player.AI);
+            Place(PieceType.Pawn, 7, 8, Player.AI);
+            Time.timeScale = 100;
+            Run("click 4 4", "wait 0.05");
+            Time.timeScale = 1;
+            Run("wait 0.5");
+            Assert.Equal(Player.Human, State.m_ActivePlayer);
+            var before = State.GetPieces(Player.AI).Select(p => p.m_Position).ToArray();
+            Run("click 4 5", "wait 2");
+            Assert.NotEqual(before, State.GetPieces(Player.AI).Select(p => p.m_Position));
         }
 
         [Fact]
@@ -192,7 +208,7 @@ namespace Tests
         [InlineData(Powerup.TwoKings, 1)]
         [InlineData(Powerup.Potion, 2)]
         [InlineData(Powerup.Berserk, 2)]
-        [InlineData(Powerup.Prayer, 1)]
+        [InlineData(Powerup.Prayer, 2)]
         [InlineData(Powerup.Meditation, 0)]
         [InlineData(Powerup.KingsGuard, 8)]
         public void J12_APowerupButtonUsesIt(Powerup powerup, int bursts)
@@ -227,7 +243,7 @@ namespace Tests
                     Assert.Equal(PieceType.Queen, State.GetPieces(Player.AI).Single().m_PieceType);
                     break;
                 case Powerup.Prayer:
-                    Assert.Equal(new[] { PieceType.Bishop, PieceType.Knight }, new[] { pawn.m_PieceType, knight.m_PieceType });
+                    Assert.Equal(new[] { PieceType.Bishop, PieceType.Bishop }, new[] { pawn.m_PieceType, knight.m_PieceType });
                     break;
                 case Powerup.Meditation:
                     Assert.Equal(float.MaxValue, State.TimeBetweenCellDrop);
@@ -238,6 +254,22 @@ namespace Tests
                     Assert.Equal(PieceType.Bishop, State.GetPiece(new IntVector2(3, 0)).m_PieceType);
                     break;
             }
+        }
+
+        [Fact]
+        public void J12_BerserkWithManyPiecesOfOneType()
+        {
+            ClearOpponents();
+            for (int x = 0; x < 8; x++)
+            {
+                Place(PieceType.Pawn, x, 2, Player.Human);
+                Place(PieceType.Pawn, x, 3, Player.Human);
+                Place(PieceType.Pawn, x, 6, Player.AI);
+            }
+            GivePowerup(Powerup.Berserk);
+            Run("wait 0.5", "powerup 0");
+            Assert.Equal(8, Live<ParticleAutoDelete>().Length);
+            Assert.Empty(State.GetPieces(Player.AI));
         }
 
         [Fact]
@@ -256,6 +288,17 @@ namespace Tests
             Assert.Single(State.m_Diamonds);
             Assert.Equal(LineGUI.LineState.Active, line.State);
             Assert.Equal(new Color(0.2f, 1f, 0.2f, 1), line.m_SpriteRenderer.color);
+        }
+
+        [Fact]
+        public void J13_TheLevelElevenLayoutHoldsAllItsPieces()
+        {
+            KingBelowLevelLine();
+            State.m_Level = 10;
+            State.m_Random = new System.Random(0);
+            Assert.True(Task.Run(() => Run("click 4 14")).Wait(5000));
+            Assert.Equal(11, State.m_Level);
+            Assert.Equal(16, State.m_PrecalcLevel.Count(t => t > 0));
         }
 
         [Fact]
@@ -317,6 +360,8 @@ namespace Tests
             Assert.Contains("Sound: Levelup at volume 1", printed);
             Assert.Contains("Sound: Gameover at volume 0.2", printed);
             Run("press Audio", "press Restart", "wait 0.1", "click 4 2", "wait 1");
+            GivePowerup(Powerup.Meditation);
+            Run("wait 0.5", "powerup 0");
             Assert.DoesNotContain("Sound:", Printed());
             Assert.Equal("AudioOff", GameObject.Find("Audio").GetComponent<Image>().sprite.name);
             Application.Quit();
@@ -364,6 +409,25 @@ namespace Tests
             Assert.Equal(new Rect(0.25f, 30f / 180, 0.5f, 120f / 180), thumbnail.uvRect);
             Run("press Replay");
             Assert.Contains("Everyplay: plays the last recording (level 1, score 0)", Printed());
+        }
+
+        [Fact]
+        public void J20_ReplayIsHiddenWithoutRecording()
+        {
+            Everyplay.s_Supported = false;
+            try
+            {
+                GameState.Piece pawn = Place(PieceType.Pawn, 0, 2, Player.Human);
+                GameOver();
+                Assert.Equal("no active button Replay", Host.Run("press Replay"));
+                State.RemovePiece(pawn, false);
+                Run("wait 5");
+                Assert.Null(GameObject.Find("Replay"));
+            }
+            finally
+            {
+                Everyplay.s_Supported = true;
+            }
         }
 
         [Fact]

@@ -428,6 +428,7 @@ namespace Chessrunner
                 // If takes more than 2 seconds to make a move, give it up...
                 if (Time.timeSinceLevelLoad - m_StartedMakeMoves.Value > 2f)
                 {
+                    m_StartedMakeMoves = null;
                     m_GameState.ChangeTurn();
                     return;
                 }

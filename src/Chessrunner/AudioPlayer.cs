@@ -116,8 +116,8 @@ namespace Chessrunner
         [Events.Listen("OnPowerupUsed")]
         public void OnPowerupUsed(object[] parameters)
         {
-            // Every powerup plays the level-up sound, and unlike the other handlers this one
-            // ignores the sound setting.
+            if (!this.audioEnabled) return;
+            // Every powerup plays the level-up sound.
             GameState.Powerup powerup = (GameState.Powerup)((int)parameters[0]);
             switch (powerup)
             {

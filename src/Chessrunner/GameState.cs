@@ -168,10 +168,10 @@ namespace Chessrunner {
             level = Math.Min(k_PresetLevels.Length / 6 - 1, level);
             int minIndex = 4 * 8;
 
-            int maxIndex = m_PrecalcLevel.Length - 1;
-            // Pawns (type 1) may use layout indexes 32..61, which start at layout row 4. The other
-            // types use 48..62, which start at row 6. Random.Next excludes its upper bound, so the
-            // last cell (63) is never used.
+            int maxIndex = m_PrecalcLevel.Length;
+            // Pawns (type 1) may use layout indexes 32..62, which start at layout row 4. The other
+            // types use 48..63, which start at row 6, so the 13 of level 11 fit beside 3 pawns.
+            // Random.Next excludes its upper bound.
             for (int i = 1; i <= 5; ++i) {
                 int maxIndex1 = (i == 1) ? maxIndex - 1 : maxIndex;
                 int minIndex1 = (i == 1) ? minIndex : minIndex + 2 * 8;

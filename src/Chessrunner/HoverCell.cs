@@ -158,6 +158,7 @@ namespace Chessrunner
 		
 		public void GoAway ()
 		{
+			State = HoverState.Hide;
 			s_Pool.Add(this.gameObject);
 			this.gameObject.transform.position = k_PoolPosition;
 		}

@@ -155,6 +155,7 @@ namespace Chessrunner {
 
         public void Kill ()
         {
+            State = PieceState.Default;
             s_Pool.Add(this.gameObject);
             // This fetches the same PieceGUI as this, so the tweens are disabled before the object
             // is parked.

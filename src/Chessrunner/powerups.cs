@@ -22,8 +22,8 @@ namespace Chessrunner
 		{
 			List<GameState.Piece> pieces = gamestate.GetPieces(GameState.Player.AI);
 			// Sorts the AI pieces by piece type, highest first, so the three strongest are shot.
-			// The comparer never returns 0, so the order among equal types is not fixed.
-			pieces.Sort((x, y) => { return x.m_PieceType > y.m_PieceType ? -1 : 1; });
+			// The order among equal types is not fixed.
+			pieces.Sort((x, y) => { return y.m_PieceType.CompareTo(x.m_PieceType); });
 			
 			List<GameState.Piece> killed = new List<GameState.Piece>();
 			
@@ -159,9 +159,8 @@ namespace Chessrunner
 		private static List<Move> GetBerserkMoves(GameState gamestate, ref List<GameState.Piece> toBeEaten)
 		{
 			List<GameState.Piece> pieces = gamestate.GetPieces(GameState.Player.Human);
-			// Weakest type first, so the moves list and the event follow that order. The comparer
-			// never returns 0.
-			pieces.Sort((x, y) => { return x.m_PieceType > y.m_PieceType ? 1 : -1; });
+			// Weakest type first, so the moves list and the event follow that order.
+			pieces.Sort((x, y) => { return x.m_PieceType.CompareTo(y.m_PieceType); });
 			
 			List<Move> moves = new List<Move>();
 			
@@ -174,9 +173,7 @@ namespace Chessrunner
 					if(move != null)
 					{
 						moves.Add(move);
-						// This reads the piece at m_From, so the list passed to OnBerserk holds
-						// the moving pieces, not the captured ones.
-						GameState.Piece eaten = gamestate.GetPiece(move.m_From);
+						GameState.Piece eaten = gamestate.GetPiece(move.m_To);
 						toBeEaten.Add(eaten);
 					}
 				}
@@ -206,9 +203,9 @@ namespace Chessrunner
 			
 			foreach (GameState.Piece p in pieces)
 			{
-				// Only types below Knight are set to Bishop, and at most two per use. CanPrayer
-				// also counts knights, which this loop does not change.
-				if(p.m_PieceType < GameState.PieceType.Knight && numberToPromote > 0)
+				// Pawns and knights, as CanPrayer counts them, are set to Bishop, at most two per
+				// use.
+				if(p.m_PieceType <= GameState.PieceType.Knight && numberToPromote > 0)
 				{
 					p.m_PieceType = GameState.PieceType.Bishop;
 					exploded.Add(p);
