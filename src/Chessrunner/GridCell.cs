@@ -23,11 +23,11 @@ namespace Chessrunner
 			for (int i=0; i < 160 ; i++) {
 				GameObject go = new GameObject();
 				go.transform.position = k_PoolPosition;
-				GridCell pgui = go.AddComponent<GridCell>();
-				pgui.m_SpriteRenderer = go.AddComponent<SpriteRenderer>();
+				GridCell cell = go.AddComponent<GridCell>();
+				cell.m_SpriteRenderer = go.AddComponent<SpriteRenderer>();
 				// Sorting order -1 keeps cells behind hover highlights, lines and pieces.
-				pgui.m_SpriteRenderer.sortingOrder = -1;
-				pgui.m_SpriteRenderer.material = Assetmanager.s_GridMaterial;
+				cell.m_SpriteRenderer.sortingOrder = -1;
+				cell.m_SpriteRenderer.material = Assetmanager.s_GridMaterial;
 				s_Pool.Add(go);
 			}
 			

@@ -18,15 +18,15 @@ namespace Chessrunner
 			for (int i=0; i < 160; i++) {
 				GameObject go = new GameObject();
 				go.transform.localPosition = k_PoolPosition;
-				HoverCell pgui = go.AddComponent<HoverCell>();
-				pgui.m_SpriteRenderer = go.AddComponent<SpriteRenderer>();
-				pgui.m_SpriteRenderer.sprite = Assetmanager.s_GridHover;
+				HoverCell cell = go.AddComponent<HoverCell>();
+				cell.m_SpriteRenderer = go.AddComponent<SpriteRenderer>();
+				cell.m_SpriteRenderer.sprite = Assetmanager.s_GridHover;
 				// Starts fully transparent and disabled so a fresh highlight never flashes before
 				// ApplyVisibility runs.
-				pgui.m_SpriteRenderer.color = new Color(1,1,1,0);
-				pgui.m_SpriteRenderer.enabled = false;
-				pgui.m_ColorTween = go.AddComponent<ColorTween>();
-				pgui.m_ColorTween.m_TargetColor = new Color(0,0,0,0);
+				cell.m_SpriteRenderer.color = new Color(1,1,1,0);
+				cell.m_SpriteRenderer.enabled = false;
+				cell.m_ColorTween = go.AddComponent<ColorTween>();
+				cell.m_ColorTween.m_TargetColor = new Color(0,0,0,0);
 				s_Pool.Add(go);
 			}
 			

@@ -130,7 +130,7 @@ namespace Chessrunner {
             this.m_SpriteRenderer.color = new Color(m_ColorTween.m_TargetColor.r, m_ColorTween.m_TargetColor.g, m_ColorTween.m_TargetColor.b, 0);
         }
 
-        public void Reveal2 ()
+        public void RevealNewPiece ()
         {
             this.m_ColorTween.m_TargetColor = Game.GetColor(m_Piece);
             this.m_SpriteRenderer.color = this.m_ColorTween.m_TargetColor;
@@ -139,7 +139,7 @@ namespace Chessrunner {
             m_SpriteRenderer.enabled = (m_Piece.m_Owner == GameState.Player.AI) || (m_Piece.m_PieceType == GameState.PieceType.King);
         }
 
-        public void Reveal3 ()
+        public void RevealAfterEat ()
         {
             this.m_ColorTween.m_TargetColor = Game.GetColor(m_Piece);
             this.m_SpriteRenderer.color = this.m_ColorTween.m_TargetColor;
@@ -157,11 +157,9 @@ namespace Chessrunner {
         {
             State = PieceState.Default;
             s_Pool.Add(this.gameObject);
-            // This fetches the same PieceGUI as this, so the tweens are disabled before the object
-            // is parked.
-            var tween = this.gameObject.GetComponent<PieceGUI>();
-            tween.m_PositionTween.enabled = false;
-            tween.m_ColorTween.enabled = false;
+            // The tweens are disabled before the object is parked.
+            m_PositionTween.enabled = false;
+            m_ColorTween.enabled = false;
             this.gameObject.transform.position = k_PoolPosition;
         }
 

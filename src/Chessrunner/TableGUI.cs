@@ -474,7 +474,7 @@ namespace Chessrunner
 										m_Pieces[piece].RevealPowerup();
 								}
 								else {
-										m_Pieces[piece].Reveal2();
+										m_Pieces[piece].RevealNewPiece();
 								}
 						}
 				}
@@ -504,7 +504,7 @@ namespace Chessrunner
 						
 								// m_Pieces always holds the piece at this point, because one of
 								// the branches above either rekeyed or created it.
-								m_Pieces[piece].Reveal3();
+								m_Pieces[piece].RevealAfterEat();
 			
 				}
 
