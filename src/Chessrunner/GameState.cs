@@ -21,7 +21,7 @@ namespace Chessrunner {
         public const int k_SafeZoneHeight = 4;
         public const int k_MaxSpawnPerRow = 5;
         public const int k_DiamondsPerReboot = 1;
-        public const int k_MaxDiamonsPerLevel = 3;
+        public const int k_MaxDiamondsPerLevel = 3;
         public const int k_MaxPowerups = 3;
         public const int k_MaxPiecesForFirstLevel = 10;
 
@@ -203,7 +203,7 @@ namespace Chessrunner {
             // then visits 80 cells, or 10 full rows, from there.
             int leveltop = increment * 8 * k_LevelUpFrequency;
             var position = new IntVector2(0, leveltop / 8);
-            for (int i = 0; i < 8 * 10; ++i) {
+            for (int i = 0; i < k_BoardWidth * k_BoardHeight; ++i) {
                 if (GetPiece(position) == null) {
                     AddNewPrecalcPiece(position);
                 }
@@ -219,13 +219,13 @@ namespace Chessrunner {
         private bool[] GetDiamondsForNextRow(int y) {
             // Bounds the search for an empty column to 50 draws. If no draw lands on an empty
             // column, the row gets no diamond.
-            var x = 50;
+            var attemptsLeft = 50;
             var positions = new bool[k_BoardWidth];
             // m_DiamondsThisLevel starts at 0 and is only refilled by InstantiateDiamonds during a
             // reboot. Until the first level-up, rows get no diamonds.
             if ((m_Random.NextDouble() < k_DiamondChancePerRow) && (m_DiamondsThisLevel > 0)) {
                 int xPos = m_Random.Next(0, k_BoardWidth);
-                while (x > 0) {
+                while (attemptsLeft > 0) {
                     if (m_NextRow[xPos] == 0) {
                         positions[xPos] = true;
                         m_DiamondsThisLevel--;
@@ -233,7 +233,7 @@ namespace Chessrunner {
                     }
 
                     xPos = m_Random.Next(0, k_BoardWidth);
-                    --x;
+                    --attemptsLeft;
                 }
             }
             Events.EventManager.Trigger("OnNextRowDiamonds", new object[] { positions, y });
@@ -242,12 +242,12 @@ namespace Chessrunner {
 
         private bool[] GetFiresForNextRow(int y) {
             var positions = new bool[k_BoardWidth];
-            var x = 50;
+            var attemptsLeft = 50;
 
             // Fires only appear from level 3 on, with a chance that grows with the level.
             if ((m_Random.NextDouble() < (k_FireChancePerRow + m_Level * 0.1f)) && m_Level > 2) {
                 int xPos = m_Random.Next(0, k_BoardWidth);
-                while (x > 0) {
+                while (attemptsLeft > 0) {
                     // A fire may only take a column with no queued piece and no queued diamond. It
                     // also skips any column that already holds a fire or a diamond anywhere on the
                     // board, so no two fires share a column.
@@ -257,7 +257,7 @@ namespace Chessrunner {
                     }
 
                     xPos = m_Random.Next(0, k_BoardWidth);
-                    --x;
+                    --attemptsLeft;
                 }
             }
             Events.EventManager.Trigger("OnNextRowFires", new object[] { positions, y });
@@ -281,7 +281,7 @@ namespace Chessrunner {
         }
 
         private void InstantiateDiamonds(int level) {
-            m_DiamondsThisLevel = k_MaxDiamonsPerLevel;
+            m_DiamondsThisLevel = k_MaxDiamondsPerLevel;
             IntVector2? spawnPos = null;
 
             int increment = level - 1;
@@ -669,9 +669,9 @@ namespace Chessrunner {
             }
 
             // Create the next level's user piece to be placed after reboot
-            Piece newKing = CreateNewPiece((PieceType)Math.Min(5, m_Level), new IntVector2(4, king.m_Position.Y - 10), Player.Human);
-            if (newKing != null) {
-                Events.EventManager.Trigger("OnNewPiece", new object[] { newKing, true });
+            Piece newPiece = CreateNewPiece((PieceType)Math.Min(5, m_Level), new IntVector2(4, king.m_Position.Y - 10), Player.Human);
+            if (newPiece != null) {
+                Events.EventManager.Trigger("OnNewPiece", new object[] { newPiece, true });
             }
 
             // Move all human pieces to secret area in order to have them come fluidly in to battle
@@ -974,8 +974,8 @@ namespace Chessrunner {
             return false;
         }
 
-        public int GetMinPieceY(Player m_Owner) {
-            var pieces = GetPieces(m_Owner);
+        public int GetMinPieceY(Player owner) {
+            var pieces = GetPieces(owner);
             // Returns int.MaxValue when the player has no pieces.
             int yPos = int.MaxValue;
             foreach (var piece in pieces) {
@@ -984,12 +984,12 @@ namespace Chessrunner {
             return yPos;
         }
 
-        public List<Piece> GetPieces(Player m_Owner) {
-            return m_Pieces.FindAll(piece => piece.m_Owner == m_Owner);
+        public List<Piece> GetPieces(Player owner) {
+            return m_Pieces.FindAll(piece => piece.m_Owner == owner);
         }
 
-        public List<Piece> GetPieces(Player m_Owner, PieceType type) {
-            return m_Pieces.FindAll(piece => piece.m_Owner == m_Owner && piece.m_PieceType == type);
+        public List<Piece> GetPieces(Player owner, PieceType type) {
+            return m_Pieces.FindAll(piece => piece.m_Owner == owner && piece.m_PieceType == type);
         }
 
         public Piece GetKing() {
