@@ -109,10 +109,10 @@ namespace Chessrunner {
             int pos = (int)parameters[1];
 
             // Assuming that the camera is the highest
-            Vector3 pos2 = Camera.main.transform.position;
+            Vector3 cameraPosition = Camera.main.transform.position;
             // Board position is converted to world height using the table cell height; camera x
             // and z stay put.
-            Camera.main.GetComponent<PositionTween>().TargetPosition = new Vector3(pos2.x, pos * TableGUI.s_CellHeight, pos2.z);
+            Camera.main.GetComponent<PositionTween>().TargetPosition = new Vector3(cameraPosition.x, pos * TableGUI.s_CellHeight, cameraPosition.z);
         }
 
         // Message sent from UIGrid button
@@ -260,12 +260,12 @@ namespace Chessrunner {
             // Once CleanupGame writes GAMEOVER into the score text, the counter stops overwriting
             // it.
             if (!m_ScoreText.text.Contains("GAMEOVER"))
-                m_ScoreText.text = MultiColorNumber(m_ShownScore.ToString().PadLeft(10, '0'), "444", willRecolorScore ? "8F8" : "888");
+                m_ScoreText.text = MultiColorNumber(m_ShownScore.ToString().PadLeft(k_Scorezeros, '0'), "444", willRecolorScore ? "8F8" : "888");
             if (willRecolorScore)
             {
                 // The counter climbs by at least 10 or one thirtieth of the remaining gap, capped
                 // at the real score; from 0 toward 3000 it steps to 100, then about 197.
-                m_ShownScore = Mathf.Min(m_GameState.m_Points, Mathf.Max(m_ShownScore + k_Scorezeros, m_ShownScore + (m_GameState.m_Points - m_ShownScore) / 30));
+                m_ShownScore = Mathf.Min(m_GameState.m_Points, Mathf.Max(m_ShownScore + 10, m_ShownScore + (m_GameState.m_Points - m_ShownScore) / 30));
             }
             
             // Quit on escape once the game has ended

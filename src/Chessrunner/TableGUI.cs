@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Events;
-using Chessrunner;
 using UnityEngine.UI;
 using Button = UnityEngine.UI.Button;
 
@@ -67,14 +66,14 @@ namespace Chessrunner
 						m_HoverCells = new Dictionary<IntVector2, HoverCell>();
 						// The initial window covers 10 rows starting at m_MinY, matching the
 						// 10-row height used in BoardToWorld.
-						for (int y = m_GameState.m_MinY; y < m_GameState.m_MinY + 10; y++) {
+						for (int y = m_GameState.m_MinY; y < m_GameState.m_MinY + GameState.k_BoardHeight; y++) {
 								InitializeBoardRow(y);
 						}
 				}
 
 				private void InitializeBoardRow(int y)
 				{
-						for (int x = 0; x < 8; x++) {
+						for (int x = 0; x < GameState.k_BoardWidth; x++) {
 								IntVector2 position = new IntVector2(x, y);
 								InitializeBoardCell(position);
 						}
@@ -87,7 +86,7 @@ namespace Chessrunner
 
 						// A level line is placed every 14 rows above row 0, and only once per row,
 						// because all eight cells of a row reach this point.
-						if (position.Y % 14 == 0 && !m_Lines.ContainsKey(position.Y) && position.Y > 0) {
+						if (position.Y % GameState.k_LevelUpFrequency == 0 && !m_Lines.ContainsKey(position.Y) && position.Y > 0) {
 								GameObject lineGo = LineGUI.Create(position.Y);
 								m_Lines.Add(position.Y, lineGo.GetComponent<LineGUI>());
 						}
@@ -319,7 +318,7 @@ namespace Chessrunner
 						// GetNearest hands back the selected piece's own cell when nothing is
 						// closer, so nothing gets highlighted in that case.
 						if (closestMove != m_Selected.m_Position) {
-								m_HoverCells[closestMove].GetComponent<HoverCell>().State = HoverCell.HoverState.HoveredTarget;
+								m_HoverCells[closestMove].State = HoverCell.HoverState.HoveredTarget;
 						}
 				}
 
@@ -631,7 +630,7 @@ namespace Chessrunner
 				{
 						if (m_KingSlayer != null) {
 								m_Pieces[m_KingSlayer].GetComponent<ColorTween>().enabled = false;
-								m_Pieces[m_KingSlayer].GetComponent<PieceGUI>().enabled = false;
+								m_Pieces[m_KingSlayer].enabled = false;
 								m_Pieces[m_KingSlayer].gameObject.FadeTo(0, 0.5f, 0.5f);
 						}
 						// The tombstone is shifted (1, 2) world units from the corner of the dead
@@ -765,8 +764,7 @@ namespace Chessrunner
 				private Sprite GridSprite(IntVector2 position)
 				{
 						// The checkerboard sprite alternates by the parity of x + y.
-						Sprite sprite = (position.Y + position.X) % 2 == 0 ? Assetmanager.s_Grid : Assetmanager.s_Grid2;
-						return sprite;
+						return (position.Y + position.X) % 2 == 0 ? Assetmanager.s_Grid : Assetmanager.s_Grid2;
 				}
 
 				#region static
@@ -775,35 +773,34 @@ namespace Chessrunner
 						// The board is 8 cells wide and 10 tall, centred on the world origin, and
 						// this returns the cell's centre. With 18-unit cells, cell (0,0) has its
 						// centre at (-63, -81).
-						return new Vector3(-8 * s_CellWidth / 2 + (board.X + 0.5F) * s_CellWidth,
-							-10 * s_CellHeight / 2 + (board.Y + 0.5f) * s_CellHeight, 0);
+						return new Vector3(-GameState.k_BoardWidth * s_CellWidth / 2 + (board.X + 0.5F) * s_CellWidth,
+							-GameState.k_BoardHeight * s_CellHeight / 2 + (board.Y + 0.5f) * s_CellHeight, 0);
 				}
 
 				public static Vector3 BoardToWorld(IntVector2 board)
 				{
 						// This returns the corner of the cell, not its centre: cell (0,0) maps to
 						// (-72, -90).
-						return new Vector3(-8 * s_CellWidth / 2 + board.X * s_CellWidth,
-							-10 * s_CellHeight / 2 + board.Y * s_CellHeight, 0);
+						return new Vector3(-GameState.k_BoardWidth * s_CellWidth / 2 + board.X * s_CellWidth,
+							-GameState.k_BoardHeight * s_CellHeight / 2 + board.Y * s_CellHeight, 0);
 				}
 				public static Vector3 BoardToWorld(Vector2 board)
 				{
 
-						return new Vector3(-8 * s_CellWidth / 2 + board.x * s_CellWidth,
-							-10 * s_CellHeight / 2 + board.y * s_CellHeight, 0);
+						return new Vector3(-GameState.k_BoardWidth * s_CellWidth / 2 + board.x * s_CellWidth,
+							-GameState.k_BoardHeight * s_CellHeight / 2 + board.y * s_CellHeight, 0);
 				}
 
 				public static IntVector2 WorldToBoard(Vector3 world)
 				{
 						// This is the inverse of BoardToWorld. The IntVector2 constructor turns
 						// the fractional cell coordinates into integers.
-						return new IntVector2((world.x + 8 * s_CellWidth / 2) / s_CellWidth, (world.y + 10 * s_CellHeight / 2) / s_CellHeight);
+						return new IntVector2((world.x + GameState.k_BoardWidth * s_CellWidth / 2) / s_CellWidth, (world.y + GameState.k_BoardHeight * s_CellHeight / 2) / s_CellHeight);
 				}
 
 				public static IntVector2 ScreenToBoard(Vector2 screen)
 				{
-						Vector3 temp = Camera.main.ScreenToWorldPoint(screen);
-						return WorldToBoard(temp);
+						return WorldToBoard(Camera.main.ScreenToWorldPoint(screen));
 				}
 				public static Vector2 BoardToScreen(Vector2 board)
 				{
