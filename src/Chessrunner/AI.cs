@@ -135,7 +135,7 @@ namespace Chessrunner
                     {
                         if (this.m_Positions.ContainsKey(to))
                         {
-                            int points = GetPointsForMove(this.m_Positions[to]);
+                            int points = GetPieceValue(this.m_Positions[to]);
                             if (best == null || points > best.m_Points)
                                 best = new ValuedMove(new Move(piece.m_Position, to), points);
                         }
@@ -185,7 +185,7 @@ namespace Chessrunner
         }
 
         /// <summary>
-        /// Not read by the code shown.
+        /// Not read anywhere.
         /// </summary>
         private const float k_TimeBeforeCanEat = 1.0f;
 
@@ -242,7 +242,7 @@ namespace Chessrunner
                 // of danger is favoured.
                 if (globalState.GetThreat(piece) != null)
                 {
-                    threatAvoidPoints += GetPointsForMove(piece);
+                    threatAvoidPoints += GetPieceValue(piece);
                 }
                 foreach (IntVector2 to in allMoves[piece])
                 {
@@ -251,7 +251,7 @@ namespace Chessrunner
                     MinimalGameState localState = GetFreshCopyOfState();
 
                     Move newMove = new Move(piece.m_Position, to);
-                    ValuedMove newValuedMove = new ValuedMove(newMove, FindPointsForMove(localState, new Move(piece.m_Position, to)));
+                    ValuedMove newValuedMove = new ValuedMove(newMove, FindPointsForMove(localState, newMove));
                     newValuedMove.m_Points += threatAvoidPoints;
 
                     // The list stays sorted ascending, so Last() is the best so far. On level 1
@@ -329,22 +329,22 @@ namespace Chessrunner
             // int.MinValue marks a source square that is empty, which makes the move lose every
             // comparison.
             if (!state.m_Positions.ContainsKey(move.m_From)) return int.MinValue;
-            GameState.Piece temp = state.m_Positions[move.m_From];
+            GameState.Piece movedPiece = state.m_Positions[move.m_From];
             if (state.m_Positions.ContainsKey(move.m_To))
             {
                 GameState.Piece opponent = state.m_Positions[move.m_To];
-                points += GetPointsForMove(opponent) * (opponent.m_Owner == GameState.Player.Human ? 1 : -2);
+                points += GetPieceValue(opponent) * (opponent.m_Owner == GameState.Player.Human ? 1 : -2);
             }
-            state.Move(temp, move.m_To);
+            state.Move(movedPiece, move.m_To);
 
-            GameState.Piece oppPiece = state.GetThreat(temp);
+            GameState.Piece oppPiece = state.GetThreat(movedPiece);
             if (oppPiece != null)
             {
                 points += FindPointsForMove(state, new Move(oppPiece.m_Position, move.m_To));
             }
             else
             {
-                ValuedMove bestMove = state.GetBestMove(temp);
+                ValuedMove bestMove = state.GetBestMove(movedPiece);
                 points += bestMove != null ? 1 : 0;
             }
             return points;
@@ -366,10 +366,10 @@ namespace Chessrunner
         /// <summary>
         /// Piece values used for all scoring; a piece type not listed scores 0.
         /// </summary>
-        private static int GetPointsForMove(GameState.Piece opponent)
+        private static int GetPieceValue(GameState.Piece piece)
         {
             int points = 0;
-            switch (opponent.m_PieceType)
+            switch (piece.m_PieceType)
             {
                 case GameState.PieceType.Pawn:
                     points += 2;
@@ -455,8 +455,7 @@ namespace Chessrunner
             GameState.Piece pieceToMove = this.m_GameState.GetPiece(move.m_From);
             if (pieceToMove != null)
             {
-                bool result = (this.m_GameState.TryMove(pieceToMove, move.m_To));
-                if (result)
+                if (this.m_GameState.TryMove(pieceToMove, move.m_To))
                 {
                     return;
                 }

@@ -48,7 +48,7 @@ namespace Chessrunner
 		{
 			GameState.Piece king = gamestate.GetKing();
 			
-			List<GameState.Piece> pawns = new List<GameState.Piece>();
+			List<GameState.Piece> guards = new List<GameState.Piece>();
 			
 			// Goes through the 3x3 square around the king, skipping the king's own square and any
 			// square off the visible board.
@@ -72,12 +72,12 @@ namespace Chessrunner
 							
 							GameState.Piece newP = gamestate.CreateNewPiece(pt, pPos, GameState.Player.Human);
 							Events.EventManager.Trigger("OnNewPiece", newP, true);
-							pawns.Add(newP);
+							guards.Add(newP);
 						}
 					}
 				}
 			
-			Events.EventManager.Trigger("OnKingsGuard", pawns);
+			Events.EventManager.Trigger("OnKingsGuard", guards);
 		}
 		
 		public static void DoRoyalWedding(GameState gamestate)

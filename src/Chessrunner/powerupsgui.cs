@@ -43,15 +43,15 @@ namespace Chessrunner
 			
 			GameObject powerup = Instantiate(Assetmanager.s_Powerupprefab, Vector3.zero, Quaternion.identity) as GameObject;
 			powerup.transform.SetParent(GameObject.Find("Canvas").transform);
-			Powerup s = powerup.GetComponent<Powerup>();
-			RectTransform rT = s.GetComponent<RectTransform>();
+			Powerup button = powerup.GetComponent<Powerup>();
+			RectTransform rT = button.GetComponent<RectTransform>();
 			// BoardToScreen gives screen pixels. Subtracting half the screen size moves this into
 			// the canvas's centre-based local space.
 			rT.localPosition = TableGUI.BoardToScreen(position.ToVector2()) - new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
-			s.m_Index = index;
-			s.poweruptype = power;
+			button.m_Index = index;
+			button.poweruptype = power;
 			
-			m_Powerups.Add(powerup.GetComponent<Powerup>());
+			m_Powerups.Add(button);
 			UpdatePowerupsEnabled();
 		}
 		
