@@ -73,26 +73,26 @@ public class Eplay : MonoBehaviour
         {
             RawImage rimage = go.GetComponent<RawImage>();
 
-            RectTransform ortt = go.GetComponent<RectTransform>();
-            Canvas can = GameObject.Find("Canvas").GetComponent<Canvas>();
-            Rect canadjrect = RectTransformUtility.PixelAdjustRect(ortt, can);
+            RectTransform rectTransform = go.GetComponent<RectTransform>();
+            Canvas canvas = GameObject.Find("Canvas").GetComponent<Canvas>();
+            Rect adjustedRect = RectTransformUtility.PixelAdjustRect(rectTransform, canvas);
 
             rimage.texture = texture;
             // Textures wider than the target are cropped around the centre on both axes; otherwise
             // only height is cropped and full width kept.
-            if (texture.width > canadjrect.width)
+            if (texture.width > adjustedRect.width)
             {
                 // The uv offset is half the overflow as a fraction; a 200 wide texture in a 100
                 // wide rect gives offset 0.25 and width 0.5.
-                var diffx = (texture.width * 0.5f - canadjrect.width * 0.5f) / texture.width;
-                var diffy = (texture.height * 0.5f - canadjrect.height * 0.5f) / texture.height;
-                var sx = canadjrect.width / texture.width;
-                var sy = canadjrect.height / texture.height;
+                var diffx = (texture.width * 0.5f - adjustedRect.width * 0.5f) / texture.width;
+                var diffy = (texture.height * 0.5f - adjustedRect.height * 0.5f) / texture.height;
+                var sx = adjustedRect.width / texture.width;
+                var sy = adjustedRect.height / texture.height;
                 rimage.uvRect = new Rect(diffx, diffy, sx, sy);
             }
             else {
-                var diffy = (texture.height * 0.5f - canadjrect.height * 0.5f) / texture.height;
-                var sy = canadjrect.height / texture.height;
+                var diffy = (texture.height * 0.5f - adjustedRect.height * 0.5f) / texture.height;
+                var sy = adjustedRect.height / texture.height;
                 rimage.uvRect = new Rect(0f, diffy, 1f, sy);
             }
         }

@@ -7,7 +7,7 @@ public class GAs : MonoBehaviour {
     /// <summary>
     /// Static, so the count keeps rising across scene reloads from RestartGame.
     /// </summary>
-    static int m_GameSessions = 0;
+    static int s_GameSessions = 0;
     GameState m_GameState;
 
     void Awake()
@@ -21,8 +21,8 @@ public class GAs : MonoBehaviour {
     {
         m_GameState = (GameState)parameters[0];
 
-        m_GameSessions++;
-        GA.API.Design.NewEvent("Session", m_GameSessions);
+        s_GameSessions++;
+        GA.API.Design.NewEvent("Session", s_GameSessions);
     }
 
     //parameters: powerup type
