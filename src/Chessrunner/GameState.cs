@@ -430,7 +430,7 @@ namespace Chessrunner {
                 if (humanYDistance > 0) {
                     // Cells drop faster the farther ahead the human is. For example, a distance of
                     // 5 with 4 cells already dropped gives 0.25 * (1 + 4*0.25/8) = 0.28125 s.
-                    return k_EmptyBoardTick * (5.0f / (float)humanYDistance + (float)m_SplitX * 0.25f / (float)k_BoardWidth);
+                    return k_EmptyBoardTick * (5.0f / humanYDistance + m_SplitX * 0.25f / k_BoardWidth);
                 } else if (m_Level == 1) {
                     // For example, on level 1 with the king alone and no AI pieces: 1.5 + 0.3 =
                     // 1.8 s.
