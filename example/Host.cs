@@ -94,7 +94,8 @@ namespace Example
         {
             if (!button.interactable) return name + " is off";
             button.onClick.Invoke();
-            Engine.Frames(1);
+            // A scene the click reloads is built at the end of the first frame and starts in the second.
+            Engine.Frames(2);
             return null;
         }
 

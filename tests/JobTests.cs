@@ -328,7 +328,8 @@ namespace Tests
         {
             Game ended = Host.Game;
             GameOver();
-            Run("press Restart", "wait 0.1");
+            Run("press Restart");
+            Assert.StartsWith("Level 1, your turn", Host.Run("show"));
             Assert.NotSame(ended, Host.Game);
             Assert.False(State.m_GameEnded);
             Assert.Equal(new IntVector2(4, 1), King.m_Position);
